@@ -804,6 +804,7 @@ namespace Blt_Tof_Suite
             {
                 bool showUtils = false;
                 bool showDemos = false;
+                rowDefinitionLogGrid.Height = new GridLength(1, GridUnitType.Star);
                 itemShowModel3d.Header = "Model3d";
 
                 if (libLoadable_[(int)Libs.BltTofLogger])
@@ -1060,10 +1061,12 @@ namespace Blt_Tof_Suite
 
             // Closing only clears connect_. The monitor thread sees that, calls close() and lets
             // isConnected drop, so this wait needs that thread to still be running. Aborting it
-            // first would leave this loop spinning forever.
+            // first would leave this loop spinning forever. The wait serves the dispatcher, because
+            // an open() that succeeds now has that thread update the button before close().
             while (bltTofApiExt_.isConnected)
             {
-                // Hold everything until we are disconnected
+                // Hold the closing until we are disconnected
+                this.Dispatcher.Invoke((Action)(() => { }), DispatcherPriority.Normal);
                 Thread.Sleep(1);
             }
 
