@@ -58,8 +58,8 @@ namespace Blt_Tof_Suite
         DispatcherTimer timerLog_;
         Thread connectionMonitorThread_;
         Thread pingerThread_;
-        private IPAddress addrToPing0_;
-        private IPAddress addrToPing2_;
+        private IPAddress udpControlOutAddrToPing_;
+        private IPAddress tcpDeviceAddrToPing_;
         bool connect_;
         ProgramMode programMode_;
         BltTofApiExt.Config config_;
@@ -1199,13 +1199,13 @@ namespace Blt_Tof_Suite
                     bool pingable = false;
                     // IPAddress.None marks an empty or unparseable field. The field is then shown
                     // neutral instead of being pinged.
-                    if (addrToPing0_ != IPAddress.None)
+                    if (udpControlOutAddrToPing_ != IPAddress.None)
                     {
                         try
                         {
                             // Send throws for some bad targets. That is caught and shown as a
                             // failed ping.
-                            if (pinger_.Send(addrToPing0_, 1000).Status == IPStatus.Success)
+                            if (pinger_.Send(udpControlOutAddrToPing_, 1000).Status == IPStatus.Success)
                             {
                                 pingable = true;
                             }
@@ -1240,11 +1240,11 @@ namespace Blt_Tof_Suite
                     }
 
                     pingable = false;
-                    if (addrToPing2_ != IPAddress.None)
+                    if (tcpDeviceAddrToPing_ != IPAddress.None)
                     {
                         try
                         {
-                            if (pinger_.Send(addrToPing2_, 1000).Status == IPStatus.Success)
+                            if (pinger_.Send(tcpDeviceAddrToPing_, 1000).Status == IPStatus.Success)
                             {
                                 pingable = true;
                             }
@@ -1595,7 +1595,7 @@ namespace Blt_Tof_Suite
             {
                 config_.udpControlOutIpAddr = null;
                 // Clearing the field also stops the pinger for this address.
-                addrToPing0_ = IPAddress.None;
+                udpControlOutAddrToPing_ = IPAddress.None;
                 tbUdpControlOutIpAddr.Background = Brushes.White;
                 return;
             }
@@ -1605,12 +1605,12 @@ namespace Blt_Tof_Suite
                 config_.udpControlOutIpAddr     = IPAddress.Parse(tbUdpControlOutIpAddr.Text);
                 // Only a parsed address becomes the ping target. Text that cannot be parsed stops
                 // the pinging instead of showing a stale result.
-                addrToPing0_                    = config_.udpControlOutIpAddr;
+                udpControlOutAddrToPing_        = config_.udpControlOutIpAddr;
                 tbUdpControlOutIpAddr.Background= Brushes.White;
             }
             catch
             {
-                addrToPing0_                    = IPAddress.None;
+                udpControlOutAddrToPing_        = IPAddress.None;
                 tbUdpControlOutIpAddr.Background= Brushes.Orange;
             }
         }
@@ -1701,7 +1701,7 @@ namespace Blt_Tof_Suite
                 config_.tcpDeviceIpAddr = null;
                 // This is the same ping control as the UDP control-out address, for the second
                 // ping slot.
-                addrToPing2_ = IPAddress.None;
+                tcpDeviceAddrToPing_ = IPAddress.None;
                 tbTcpDeviceIpAddr.Background = Brushes.White;
                 return;
             }
@@ -1709,12 +1709,12 @@ namespace Blt_Tof_Suite
             try
             {
                 config_.tcpDeviceIpAddr     = IPAddress.Parse(tbTcpDeviceIpAddr.Text);
-                addrToPing2_                = config_.tcpDeviceIpAddr;
+                tcpDeviceAddrToPing_        = config_.tcpDeviceIpAddr;
                 tbTcpDeviceIpAddr.Background= Brushes.White;                
             }
             catch
             {
-                addrToPing2_                = IPAddress.None;
+                tcpDeviceAddrToPing_        = IPAddress.None;
                 tbTcpDeviceIpAddr.Background= Brushes.Orange;
             }
         }
