@@ -276,7 +276,7 @@ namespace Blt_Tof_Suite
                 tbUartReceiverAddress.Text = Settings.Default.uartReceiverAddress;
 
                 // Set queue modes
-                comboFrameMode.Items.Clear();
+                comboFrameQueueMode.Items.Clear();
 
                 foreach (string queueMode in Enum.GetNames(typeof(QueueMode)))
                 {
@@ -339,7 +339,7 @@ namespace Blt_Tof_Suite
 
                     if (a.StartsWith("-presentation2"))
                     {
-                        a = a.Substring("-presentation1".Length);
+                        a = a.Substring("-presentation2".Length);
                         WindowConfig windowConfig = new WindowConfig();
                         windowConfig.bltTofApiExt = bltTofApiExt_;
                         windowConfig.programMode = programMode_;
@@ -458,7 +458,7 @@ namespace Blt_Tof_Suite
                     }
                     if (a.StartsWith("frameMode="))
                     {
-                        a = a= a.Substring("frameMode=".Length);
+                        a = a.Substring("frameMode=".Length);
                         // The parsed value becomes the combo index, so the same value-order rule
                         // applies as in comboFrameMode_SelectionChanged.
                         comboFrameMode.SelectedIndex = (int)Enum.Parse(typeof(FrameMode), a);
