@@ -378,16 +378,14 @@ namespace Blt_Tof_Suite
                         // Enum.Parse throws on an unknown name. The outer catch then shows the
                         // error and the rest of loading, including the tool menus, the monitor and
                         // the pinger, is skipped.
-                        comboConnectionMode.SelectedItem = ((BltTofApiExt.ConnectionMode)
-                                                            Enum.Parse(typeof(BltTofApiExt.ConnectionMode), a)).ToString();
+                        comboConnectionMode.SelectedItem = Enum.Parse(typeof(BltTofApiExt.ConnectionMode), a).ToString();
                     }
                     if (a.StartsWith("device="))
                     {
                         a = a.Substring("device=".Length);
                         // An unknown device name throws here just as with connectionMode, which
                         // ends loading early.
-                        comboDevice.SelectedItem = ((DeviceType)
-                                                            Enum.Parse(typeof(DeviceType), a)).ToString();
+                        comboDevice.SelectedItem = Enum.Parse(typeof(DeviceType), a).ToString();
                     }
                     if (a.StartsWith("udpDataIp="))
                     {
@@ -532,7 +530,7 @@ namespace Blt_Tof_Suite
                     // Each Libs name is handed to LoadLibrary as is, so the DLL must be findable
                     // under exactly that name. Any load that succeeds counts as available, and
                     // menu items are shown from that result.
-                    libLoadable_[i] = checkLibrary(String.Format("{0}", ((Libs)i).ToString()));
+                    libLoadable_[i] = checkLibrary(((Libs)i).ToString());
                 }
 
                 
@@ -1354,10 +1352,7 @@ namespace Blt_Tof_Suite
                                     msg += "Please check if the device is properly plugged." + Environment.NewLine;
                                     msg += Environment.NewLine + "Further, please check the connection settings." + Environment.NewLine;
 
-                                    this.Dispatcher.Invoke((Action) (() =>
-                                    {
-                                        MessageBox.Show(msg, "Could not connect", MessageBoxButton.OK, MessageBoxImage.Error);
-                                    }));
+                                    MessageBox.Show(msg, "Could not connect", MessageBoxButton.OK, MessageBoxImage.Error);
                                 }));
                             }
 
@@ -1374,11 +1369,9 @@ namespace Blt_Tof_Suite
                         }
                         else
                         {
-                            bool opening = true;
                             // After the first open, a lost connection is left for the API to
                             // restore. This loop only updates the button and polls every 50 ms
-                            // until connect_ is cleared. opening is never cleared, so only
-                            // connect_ ends the loop.
+                            // until connect_ is cleared.
                             do
                             {
                                 // It might take some seconds until we are connected...let the user know about it!
@@ -1429,7 +1422,7 @@ namespace Blt_Tof_Suite
                                     Thread.Sleep(50);
                                 }
                             }
-                            while (opening && connect_);
+                            while (connect_);
                         }
                     }
 
@@ -2157,8 +2150,7 @@ namespace Blt_Tof_Suite
                 // The placement fields are used only when an earlier visualizer exists to offset
                 // from.
                 windowConfig.windowState = 5;
-                System.Drawing.Point pos = visualizerForm.Location;
-                windowConfig.windowPosX = pos.X + 25;
+                windowConfig.windowPosX = visualizerForm.Location.X + 25;
                 windowConfig.windowPosY = visualizerForm.Location.Y + 25;
             }
             showVisualizer(windowConfig);
